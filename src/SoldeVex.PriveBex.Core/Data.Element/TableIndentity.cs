@@ -1,0 +1,7 @@
+namespace SoldeVex.PriveBex.Data.Element
+{
+    public class TableIndentity
+    {
+        public string FieldName { get; set; }
+    }
+}

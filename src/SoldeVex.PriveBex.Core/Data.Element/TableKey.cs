@@ -1,0 +1,7 @@
+namespace SoldeVex.PriveBex.Data.Element
+{
+    public class TableKey
+    {
+        public string FieldName { get; set; }
+    }
+}
