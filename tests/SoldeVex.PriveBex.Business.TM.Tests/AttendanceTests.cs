@@ -36,7 +36,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Dictionary<string, object> row = Attendance();
             Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), row["StartDate"]);
             Assert.Equal(row["StartDate"], row["EndDate"]);
-            Assert.Equal("E001", row["EmployeeID"]);
+            Assert.Equal("00000001", row["EmployeeID"]);
             Assert.Equal("ATT01", row["AttendanceType"]);
             Assert.Matches("^[0-2][0-9][0-5][0-9]$", row["StartTime"].ToString());
             Assert.Equal("", row["EndTime"]);

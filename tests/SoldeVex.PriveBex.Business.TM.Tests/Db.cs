@@ -24,7 +24,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         }
 
         /// <summary>
-        /// Empties the tables and signs in user "admin" (employee E001, language EN) under Token, as sign-in would.
+        /// Empties the tables and signs in user "admin" (employee 00000001, language EN) under Token, as sign-in would.
         /// </summary>
         public static void Reset(params string[] tables)
         {
@@ -33,7 +33,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             {
                 db.Execute("DELETE FROM dbo.[" + table + "]");
             }
-            Insert("PCMUSERTOKEN", new { Token, UserName = "admin", EmployeeID = "E001", LangId = "EN" });
+            Insert("PCMUSERTOKEN", new { Token, UserName = "admin", EmployeeID = "00000001", LangId = "EN" });
         }
 
         public static void Insert(string table, params object[] rows)

@@ -110,19 +110,19 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         {
             Db.Insert("PHRTMDAYTYP", new { DayType = "WD", Flag = "WORK" }, new { DayType = "OFF", Flag = "OFF" }, new { DayType = "PH", Flag = "HOLIDAY" });
             Db.Insert("PHRPA0025",
-                new { EmployeeID = "E001", StartDate = "20260101", EndDate = "20261231", WorkScheduleType = "WS01" },
-                new { EmployeeID = "E002", StartDate = "20260101", EndDate = "20261231", WorkScheduleType = "WS01" });
+                new { EmployeeID = "00000001", StartDate = "20260101", EndDate = "20261231", WorkScheduleType = "WS01" },
+                new { EmployeeID = "00000002", StartDate = "20260101", EndDate = "20261231", WorkScheduleType = "WS01" });
             Generate("0", "", "");
             Db.Insert("PHRPA0125",
-                new { EmployeeID = "E001", StartDate = "20260105", EndDate = "20260105", DayType = "WD" },
-                new { EmployeeID = "E001", StartDate = "20260106", EndDate = "20260106", DayType = "OFF" },
-                new { EmployeeID = "E001", StartDate = "20260107", EndDate = "20260107", DayType = "WD" });
+                new { EmployeeID = "00000001", StartDate = "20260105", EndDate = "20260105", DayType = "WD" },
+                new { EmployeeID = "00000001", StartDate = "20260106", EndDate = "20260106", DayType = "OFF" },
+                new { EmployeeID = "00000001", StartDate = "20260107", EndDate = "20260107", DayType = "WD" });
             TimeManagement tm = new TimeManagement();
 
-            Assert.Equal(2, tm.GetDateWorkDays("E001", "20260105", "20260111"));
-            Assert.Equal(5, tm.GetDateWorkDays("E002", "20260105", "20260111"));
-            Assert.Equal(4, tm.GetDateWorkDays("E002", "20260817", "20260823"));
-            Assert.Equal(0, tm.GetDateWorkDays("E003", "20260105", "20260111"));
+            Assert.Equal(2, tm.GetDateWorkDays("00000001", "20260105", "20260111"));
+            Assert.Equal(5, tm.GetDateWorkDays("00000002", "20260105", "20260111"));
+            Assert.Equal(4, tm.GetDateWorkDays("00000002", "20260817", "20260823"));
+            Assert.Equal(0, tm.GetDateWorkDays("00000003", "20260105", "20260111"));
         }
     }
 }
