@@ -568,7 +568,7 @@ WHERE 1 = 1 AND YearOfService BETWEEN '{10}' AND '{11}'
 
                    DECLARE @EmpAuth TABLE (EmployeeID VARCHAR(20))
   INSERT INTO @EmpAuth
-  EXECUTE dbo.GETEMPIDAUTHBYMENU @MenuID = '{11}', @UserID = '{4}'   
+  EXECUTE dbo.GETEMPIDAUTHBYMENU @MenuID = '{12}', @UserID = '{4}'   
 
 SELECT  *
 FROM    ( SELECT  '' AS StartDate,
