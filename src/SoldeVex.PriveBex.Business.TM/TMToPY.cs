@@ -311,6 +311,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     {
                         counter++;
                         CounterRunning = counter;
+                        PayrollValue = string.Empty;
 
                         #region Get Data Header PHRPYTR080
                         Dictionary<string, object> _dataPayrollHeader = new Dictionary<string, object>();

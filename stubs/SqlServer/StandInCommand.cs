@@ -1,6 +1,8 @@
 // Stand-in for Microsoft SQL Server: a command that rewrites its T-SQL into PostgreSQL and runs it
-// with Npgsql. Its parameters go untyped, so PostgreSQL converts them as SQL Server would.
+// with Npgsql. Its parameters go as untyped text, so PostgreSQL converts them as SQL Server would.
+using System;
 using System.Data;
+using System.Globalization;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using Npgsql;
@@ -79,6 +81,10 @@ namespace SqlServerStandIn
             inner.CommandText = TSqlTranslator.ToPostgres(CommandText, connection.Catalog());
             foreach (NpgsqlParameter parameter in inner.Parameters)
             {
+                if (parameter.Value != null && parameter.Value != DBNull.Value)
+                {
+                    parameter.Value = Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
+                }
                 parameter.NpgsqlDbType = NpgsqlDbType.Unknown;
             }
         }
