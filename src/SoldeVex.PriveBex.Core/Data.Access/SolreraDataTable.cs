@@ -52,7 +52,8 @@ namespace SoldeVex.PriveBex.Data.Access
         /// </summary>
         public void SaveNonCommit()
         {
-            List<string> keys = db.GetTableKey(tableName).Select(x => x.FieldName).ToList();
+            List<string> keys = DeleteDataRows.Count + UpdateDataRows.Count == 0 ? new List<string>()
+                : db.GetTableKey(tableName).Select(x => x.FieldName).ToList();
             string table = "dbo.[" + tableName + "]";
 
             foreach (Dictionary<string, object> row in DeleteDataRows)
