@@ -489,8 +489,8 @@ FROM ( SELECT DISTINCT
                                       AND md2.StartDate <= '{0}'
                                       AND md2.EndDate >= '{0}'
                 LEFT JOIN PHRPA0003 md3 " + _NoLock + @" ON md1.EmployeeID = md3.EmployeeID
-                                      AND md2.StartDate <= '{0}'
-                                      AND md2.EndDate >= '{0}'
+                                      AND md3.StartDate <= '{0}'
+                                      AND md3.EndDate >= '{0}'
                 INNER JOIN @EmpAuth EmpAuth ON md1.EmployeeID = EmpAuth.EmployeeID
                                       ) AS tb
 WHERE 1 = 1 AND YearOfService BETWEEN '{10}' AND '{11}'
@@ -606,8 +606,8 @@ FROM    ( SELECT  '' AS StartDate,
                                       AND md2.StartDate <= '{0}'
                                       AND md2.EndDate >= '{0}'
                 INNER JOIN PHRPA0003 md3 " + _NoLock + @" ON md1.EmployeeID = md3.EmployeeID
-                                      AND md2.StartDate <= '{0}'
-                                      AND md2.EndDate >= '{0}'
+                                      AND md3.StartDate <= '{0}'
+                                      AND md3.EndDate >= '{0}'
                 INNER JOIN @EmpAuth EmpAuth ON md1.EmployeeID = EmpAuth.EmployeeID
                                       ) AS tbl
 WHERE   1 = 1
@@ -661,7 +661,7 @@ WHERE   1 = 1
                             string getdate = monthExStr.Substring(4, 2);
                             int daysInmonth = DateTime.DaysInMonth(Convert.ToInt32(_YearEnd), getmonth);
 
-                            _HireEnd = _YearEnd + getdate + daysInmonth.ToString();
+                            _HireEnd = (getmonth == 12 ? _Year : _YearEnd) + getdate + daysInmonth.ToString();
 
                             DateTime monthSum2T = DateConverter.Instance.DateStrDB8ToDatetime(_HireStart).AddMonths(_StartDeduction);
                             DateTime monthSum2End = DateConverter.Instance.DateStrDB8ToDatetime(_HireEnd).AddMonths(_EndDeduction);

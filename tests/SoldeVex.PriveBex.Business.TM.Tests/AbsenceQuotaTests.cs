@@ -12,7 +12,8 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         /// <summary>
         /// Admin may see employees 1 to 4 in menu TM02, not 5. Hired: 1 on 10 March 2015; 2 on 1 June 2020,
         /// but its date of type 01 (the hiring date code) is 1 January 2023; 3 on 1 March 2026; 4 on
-        /// 15 August 2018, and 4 already holds quota AL for 2026; 5 on 1 January 2010.
+        /// 15 August 2018, and 4 already holds quota AL for 2026; 5 on 1 January 2010. Grades are G1 to G5;
+        /// 1 had G0 until 2021.
         /// </summary>
         public AbsenceQuotaTests()
         {
@@ -27,7 +28,8 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             {
                 EmployeeID = e, StartDate = "20000101", EndDate = "99991231", EmployeeType = e == "00000002" ? "CONTRACT" : "PERMANENT", EmployeeSubType = "S1"
             }).ToArray());
-            Db.Insert("PHRPA0003", employees.Select(e => (object)new { EmployeeID = e, StartDate = "20000101", EndDate = "99991231", PayrollGrade = "G" + e.Substring(7) }).ToArray());
+            Db.Insert("PHRPA0003", employees.Select(e => (object)new { EmployeeID = e, StartDate = e == "00000001" ? "20220101" : "20000101", EndDate = "99991231", PayrollGrade = "G" + e.Substring(7) }).ToArray());
+            Db.Insert("PHRPA0003", new { EmployeeID = "00000001", StartDate = "20000101", EndDate = "20211231", PayrollGrade = "G0" });
             Db.Insert("PHRPA0015",
                 new { EmployeeID = "00000001", HiringDate = "20150310" },
                 new { EmployeeID = "00000002", HiringDate = "20200601" },
@@ -107,6 +109,10 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("20260401", first["StartDeduction"]);
             Assert.Equal("20270528", first["EndDeduction"]);
             Assert.Equal("12", first["OriginalQuota"]);
+            Dictionary<string, object> january = Of(rows, "00000002");
+            Assert.Equal("20260101", january["StartDate"]);
+            Assert.Equal("20261231", january["EndDate"]);
+            Assert.Equal("20270331", january["EndDeduction"]);
         }
 
         [Fact]
