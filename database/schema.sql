@@ -162,14 +162,15 @@ CREATE TABLE dbo.[PHRPA0015] (
 
 -- employee absence quotas
 CREATE TABLE dbo.[PHRPA0017] (
-    [EmployeeID] VARCHAR(20) NULL,
-    [StartDate] VARCHAR(8) NULL,
-    [EndDate] VARCHAR(8) NULL,
-    [AbsenceQuotaType] VARCHAR(20) NULL,
+    [EmployeeID] VARCHAR(20) NOT NULL,
+    [StartDate] VARCHAR(8) NOT NULL,
+    [EndDate] VARCHAR(8) NOT NULL,
+    [AbsenceQuotaType] VARCHAR(20) NOT NULL,
     [StartDeduction] VARCHAR(8) NULL,
     [EndDeduction] VARCHAR(8) NULL,
-    [OriginalQuota] DECIMAL(18,2) NULL,
-    [RemainQuota] DECIMAL(18,2) NULL
+    [OriginalQuota] INT NULL,
+    [RemainQuota] INT NULL,
+    CONSTRAINT [PK_PHRPA0017] PRIMARY KEY ([EmployeeID], [StartDate], [EndDate], [AbsenceQuotaType])
 );
 
 -- employee absences

@@ -516,6 +516,8 @@ namespace SoldeVex.PriveBex.Business.TM
                 if (resultEmployee != null)
                 {
                     IEnumerable<Dictionary<string, object>> resultEmployeeDistinct = resultEmployee.ToList().Distinct();
+                    totalRecords = resultEmployeeDistinct.Count();
+                    if (limitData > 0) resultEmployeeDistinct = resultEmployeeDistinct.Skip(startData).Take(limitData);
 
 
                     foreach (Dictionary<string, object> item in resultEmployeeDistinct)
@@ -748,12 +750,21 @@ namespace SoldeVex.PriveBex.Business.TM
                                         #endregion Get History
 
                                         #region data
-                                        if (resultTemp.Count() <= 0)
+                                        Quota = Convert.ToInt16(itemResultEmployee[_FieldTarget].ToString());
+                                        if (resultTemp.Count() > 0)
                                         {
                                             _DataMode = "Update";
-                                            Quota = Convert.ToInt16(itemResultEmployee[_FieldTarget].ToString());
                                             RemainQuota = Convert.ToInt32(resultHistory.FirstOrDefault()["RemainQuota"].ToString()) + Convert.ToInt16(Quota.ToString());
                                             originalQuota = Convert.ToInt32(resultHistory.FirstOrDefault()["OriginalQuota"].ToString()) + Convert.ToInt16(Quota.ToString());
+                                            _StartDeduction = resultHistory.FirstOrDefault()["StartDeduction"].ToString();
+                                            _EndDeduction = resultHistory.FirstOrDefault()["EndDeduction"].ToString();
+                                            resultHistory[0]["OriginalQuota"] = originalQuota;
+                                            resultHistory[0]["RemainQuota"] = RemainQuota;
+                                            new SolreraDataTable(_db, "PHRPA0017")
+                                            {
+                                                FieldStructure = _db.GetTableStructure("PHRPA0017").ToList(),
+                                                UpdateDataRows = resultHistory.Take(1).ToList()
+                                            }.Save();
                                         }
                                         else
                                         {
@@ -761,8 +772,6 @@ namespace SoldeVex.PriveBex.Business.TM
                                             originalQuota = Convert.ToInt16(Quota.ToString());
                                             RemainQuota = Convert.ToInt16(Quota.ToString());
                                         }
-                                        _StartDeduction = resultHistory.FirstOrDefault()["StartDeduction"].ToString();
-                                        _EndDeduction = resultHistory.FirstOrDefault()["EndDeduction"].ToString();
                                         #region payrollDate
                                         Month = PayrollDate.Substring(6, 2);
                                         Year = PayrollDate.Substring(4, 2);
@@ -783,7 +792,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                             _dataPayrollAbsenceQuota.Add("StartDate", StartDeductionTemp.ToString());
                                             _dataPayrollAbsenceQuota.Add("EndDate", EndDate.ToString());
                                             _dataPayrollAbsenceQuota.Add("EmployeeID", itemResultEmployee["EmployeeID"].ToString());
-                                            _dataPayrollAbsenceQuota.Add("AbsenceQuotaType", _AbsenceQuota.ToString());
+                                            _dataPayrollAbsenceQuota.Add("AbsenceQuotaType", _AbsenceType.ToString());
                                             _dataPayrollAbsenceQuota.Add("Sequence", "1");
                                             _dataPayrollAbsenceQuota.Add("StartDeduction", StartDeductionTemp.ToString());
                                             _dataPayrollAbsenceQuota.Add("EndDeduction", _EndDeduction.ToString());
@@ -794,7 +803,10 @@ namespace SoldeVex.PriveBex.Business.TM
                                             _dataPayrollAbsenceQuota.Add("ChangeBy", _userLogin.UserName.ToString());
                                             _dataPayrollAbsenceQuota.Add("CreateDate", currentDate);
                                             _dataPayrollAbsenceQuota.Add("ChangeDate", currentDate);
-
+                                            if (_DataMode == "Insert")
+                                            {
+                                                _insertData.SaveTableData("PHRPA0017", new List<Dictionary<string, object>>() { _dataPayrollAbsenceQuota }, _action, isTransact, isCloseConnection, token, ref _messagePayroll);
+                                            }
                                         }
                                         #endregion
                                     }

@@ -20,7 +20,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
 
         public string LeaveDays(Dictionary<string, object> employee)
         {
-            return employee["EmployeeID"].ToString() == "00000001" ? "2" : "0";
+            return employee["EmployeeID"].ToString() == "00000001" ? "2" : employee["EmployeeID"].ToString() == "00000002" ? "1" : "0";
         }
 
         public string Broken(Dictionary<string, object> employee)
@@ -37,8 +37,9 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
 
         /// <summary>
         /// Active employees 1 and 2 and inactive 3. Variant V1 copies the master data and takes
-        /// overtime (a payroll figure of wage type OT) and leave days (an absence quota figure) from
-        /// figure methods; variant V9 has a figure method that throws.
+        /// overtime (a payroll figure of wage type OT) and leave days (an absence quota figure of type CL)
+        /// from figure methods; variant V9 has a figure method that throws. Employee 1 holds CL 12/10 for
+        /// 2026; employee 2, hired on 15 January 2026, holds no quota.
         /// </summary>
         public TMToPYTests()
         {
@@ -50,8 +51,10 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
                 Db.Insert("PHRPA0003", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", PayrollGrade = "G1" });
                 Db.Insert("PHRPA0025", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", WorkScheduleType = "WS01" });
             }
-            Db.Insert("PHRPA0015", new { EmployeeID = "00000001", StartDate = "20000101", EndDate = "99991231", HiringDate = "20150310" });
-            Db.Insert("PHRPA0017", new { EmployeeID = "00000001", StartDate = "20260101", EndDate = "20261231", AbsenceQuotaType = "AL", StartDeduction = "20260101", EndDeduction = "20270331" });
+            Db.Insert("PHRPA0015",
+                new { EmployeeID = "00000001", StartDate = "20000101", EndDate = "99991231", HiringDate = "20150310" },
+                new { EmployeeID = "00000002", StartDate = "20000101", EndDate = "99991231", HiringDate = "20260115" });
+            Db.Insert("PHRPA0017", new { EmployeeID = "00000001", StartDate = "20260101", EndDate = "20261231", AbsenceQuotaType = "CL", StartDeduction = "20260101", EndDeduction = "20270331", OriginalQuota = 12, RemainQuota = 10 });
             Db.Insert("PHRPYCU0300", new { WageTypeDefinition = "OT", Valuation = "AMT", Overwrite = "1" });
             string[] fields = { "EmployeeID", "StartDate", "EndDate", "EmployeeStatus", "CompanyID", "WorkScheduleType" };
             Db.Insert("PHRPYTMTOPY", fields.Select((f, i) => Figure("V1", i + 1, f)).ToArray());
@@ -59,18 +62,18 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
                 Figure("*", 7, "PayrollGrade"),
                 Figure("V2", 8, "EmployeeArea"),
                 Figure("V1", 9, "AdditionalField1", "Overtime", payroll: "1", wageType: "OT"),
-                Figure("V1", 10, "AdditionalField2", "LeaveDays", absenceQuota: "1"),
+                Figure("V1", 10, "AdditionalField2", "LeaveDays", absenceQuota: "1", absenceType: "CL"),
                 Figure("V1", 11, "AdditionalField3", "Broken", status: "0"),
                 Figure("V9", 1, "EmployeeID"),
                 Figure("V9", 2, "AdditionalField3", "Broken"));
         }
 
-        private static object Figure(string variant, int sequence, string target, string method = "", string status = "1", string payroll = "0", string wageType = "", string absenceQuota = "0")
+        private static object Figure(string variant, int sequence, string target, string method = "", string status = "1", string payroll = "0", string wageType = "", string absenceQuota = "0", string absenceType = "")
         {
             return new
             {
                 Variant = variant, Sequence = sequence, Figure = "F" + sequence, FieldTarget = target, Status = status, Payroll = payroll, WageType = wageType,
-                Flag = "Amount", Currency = "IDR", AbsenceQuota = absenceQuota, DLLName = method == "" ? "" : Assembly, NameSpace = method == "" ? "" : Class, MethodName = method
+                Flag = "Amount", Currency = "IDR", AbsenceQuota = absenceQuota, AbsenceType = absenceType, DLLName = method == "" ? "" : Assembly, NameSpace = method == "" ? "" : Class, MethodName = method
             };
         }
 
@@ -120,7 +123,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("1", first["TM"]);
             Assert.Equal("admin", first["CreateBy"]);
             Assert.Equal("0", staged["00000002"]["Payroll"]);
-            Assert.Equal("0", staged["00000002"]["TM"]);
+            Assert.Equal("1", staged["00000002"]["TM"]);
         }
 
         [Fact]
@@ -130,15 +133,20 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         }
 
         [Fact]
-        public void GetViewMDToPayroll_ReturnsTheStagedRowsOfTheFilter()
+        public void GetViewMDToPayroll_ReturnsThePageOfTheStagedRowsOfTheFilter()
         {
             Stage();
             string message = string.Empty;
             long total = 0;
+            string View(string start, string limit, string employee) => string.Join(",", py.Get_View_MD_to_Payroll(start, limit, "20260101", "20260131", "", "", "", "", "", "ACTIVE",
+                employee, "", "", "", "", "", "", "", "", "V1", ref message, ref total).Cast<Dictionary<string, object>>().Select(x => x["EmployeeID"]));
 
-            var view = py.Get_View_MD_to_Payroll("0", "10", "20260101", "20260131", "", "", "", "", "", "ACTIVE", "00000002", "", "", "", "", "", "", "", "", "V1", ref message, ref total);
-
-            Assert.Equal("00000002", ((Dictionary<string, object>)view.Cast<object>().Single())["EmployeeID"]);
+            Assert.Equal("00000002", View("0", "10", "00000002"));
+            Assert.Equal(1, total);
+            string all = View("", "", "");
+            Assert.Equal(2, total);
+            Assert.Equal(all.Split(',')[1], View("1", "1", ""));
+            Assert.Equal(2, total);
         }
 
         [Fact]
@@ -162,7 +170,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             py.SaveToPayroll("20260101", "20260131", "", "", "", "", "", "ACTIVE", "", "", "20260131", "", "", "", "", "", "", "V1", Db.Token, ref total, ref result);
 
             Assert.Null(result.message.text);
-            Dictionary<string, object> wage = Db.Rows("PHRPA0005").Single();
+            Dictionary<string, object> wage = Db.Rows("PHRPA0005", "[EmployeeID] = '00000001'").Single();
             Assert.Equal("00000001", wage["EmployeeID"]);
             Assert.Equal("20260131", wage["StartDate"]);
             Assert.Equal("OT", wage["WageType"]);
@@ -172,6 +180,9 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("AMT", wage["Flag"]);
             Assert.Equal("1", wage["Overwrite"]);
             Assert.All(Staged().Values, x => Assert.Equal("20260131", x["PayrollDate"]));
+            Dictionary<string, Dictionary<string, object>> quotas = Db.Rows("PHRPA0017").ToDictionary(x => x["EmployeeID"].ToString());
+            Assert.Equal("20260101 CL 14 12", string.Join(" ", new[] { "StartDate", "AbsenceQuotaType", "OriginalQuota", "RemainQuota" }.Select(f => quotas["00000001"][f])));
+            Assert.Equal("20260115 20260131 CL 20260115 1 1", string.Join(" ", new[] { "StartDate", "EndDate", "AbsenceQuotaType", "StartDeduction", "OriginalQuota", "RemainQuota" }.Select(f => quotas["00000002"][f])));
         }
 
         [Fact]
