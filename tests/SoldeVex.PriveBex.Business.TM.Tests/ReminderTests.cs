@@ -12,11 +12,12 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
 
         /// <summary>
         /// Employees 1 and 2, both on schedule WS01 with mail addresses, and the reminder parameters:
-        /// attendance looks back 4 days, block leave looks 7 days ahead.
+        /// attendance looks back 4 days, block leave looks 7 days ahead. An expired port comes first.
         /// </summary>
         public ReminderTests()
         {
             Db.Reset("PCMEPGENPARAM", "PCMWFCUSTPARAM", "PHRPA0001", "PHRPA0012", "PHRPA0018", "PHRPA0019", "PHRPA0025", "PHRTMWSCAL", "PHRTMDAYTYP");
+            Db.Insert("PCMEPGENPARAM", new { Parameter = "PROD_MAIL_SMTP_PORT", StartDate = "19990101", EndDate = "19991231", Value1 = "1" });
             Db.Insert("PCMEPGENPARAM", new[]
             {
                 new[] { "PROD_MAIL_SMTP_HOST", "127.0.0.1" },

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
+using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Data.Access;
 
 namespace SoldeVex.PriveBex.Core.MailUtility
 {
     /// <summary>
     /// Sends HTML mail through the SMTP server that the general parameters PROD_MAIL_SMTP_HOST,
-    /// PROD_MAIL_SMTP_PORT and PROD_MAIL_SENDER of PCMEPGENPARAM name.
+    /// PROD_MAIL_SMTP_PORT and PROD_MAIL_SENDER of PCMEPGENPARAM valid today name.
     /// </summary>
     public class MailUtility
     {
@@ -32,6 +33,9 @@ namespace SoldeVex.PriveBex.Core.MailUtility
         private string Parameter(string name)
         {
             List<WhereClause> wc = new List<WhereClause>();
+            string today = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Today);
+            wc.Add(new WhereClause() { FieldName = "StartDate", Operator = WhereClauseOperator.LessOrEqual, TargetValue = today });
+            wc.Add(new WhereClause() { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterOrEqual, TargetValue = today });
             wc.Add(new WhereClause() { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = name });
             return db.GetData("PCMEPGENPARAM", wc).First()["Value1"].ToString();
         }
