@@ -9,7 +9,7 @@ namespace SoldeVex.PriveBex.Core.MailUtility
 {
     /// <summary>
     /// Sends HTML mail through the SMTP server that the general parameters PROD_MAIL_SMTP_HOST,
-    /// PROD_MAIL_SMTP_PORT and PROD_MAIL_SENDER of PCMEPGENPARAM valid today name.
+    /// PROD_MAIL_SMTP_PORT and PROD_MAIL_SENDER name, each from its PCMEPGENPARAM row valid today.
     /// </summary>
     public class MailUtility
     {
