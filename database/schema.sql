@@ -177,7 +177,8 @@ CREATE TABLE dbo.[PHRPA0017] (
 CREATE TABLE dbo.[PHRPA0018] (
     [EmployeeID] VARCHAR(20) NULL,
     [StartDate] VARCHAR(8) NULL,
-    [EndDate] VARCHAR(8) NULL
+    [EndDate] VARCHAR(8) NULL,
+    [AbsenceType] VARCHAR(20) NULL
 );
 
 -- employee attendance (times hhmm)

@@ -135,12 +135,8 @@ namespace SoldeVex.PriveBex.Business.TM
         END AS [Status]
 FROM    dbo.PHRPA0001 AS a WITH ( NOLOCK )
         LEFT JOIN dbo.PHRPA0025 AS b WITH ( NOLOCK ) ON a.EmployeeID = b.EmployeeID
-                                                        AND ( b.StartDate >= '" + EscapeSql(sdate) + @"'
-                                                              AND b.StartDate <= '" + EscapeSql(edate) + @"'
-                                                            )
-                                                        AND ( b.EndDate >= '" + EscapeSql(sdate) + @"'
-                                                              AND b.EndDate <= '" + EscapeSql(edate) + @"'
-                                                            ) 
+                                                        AND b.StartDate <= '" + EscapeSql(edate) + @"'
+                                                        AND b.EndDate >= '" + EscapeSql(sdate) + @"' 
         WHERE a.EmployeeID = '" + EscapeSql(x.ToString()) + @"'
         AND a.StartDate <= '" + EscapeSql(edate) + @"'
         AND a.EndDate >= '" + EscapeSql(edate) + @"'", "");
@@ -171,8 +167,8 @@ FROM    dbo.PHRPA0001 AS a WITH ( NOLOCK )
 
                     List<WhereClause> wherePersonalWorkSchedule = new List<WhereClause>();
 
-                    wherePersonalWorkSchedule.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = sdate.ToString() });
-                    wherePersonalWorkSchedule.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = edate.ToString() });
+                    wherePersonalWorkSchedule.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LessThanEqual, TargetValue = edate.ToString() });
+                    wherePersonalWorkSchedule.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = sdate.ToString() });
                     wherePersonalWorkSchedule.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = x.ToString() });
 
                     checkPersonalWS = dba.GetData("PHRPA0025", wherePersonalWorkSchedule);
@@ -202,12 +198,14 @@ FROM    dbo.PHRPA0025 AS a WITH ( NOLOCK )
         LEFT OUTER JOIN dbo.PHRTMWSCAL AS b WITH ( NOLOCK ) ON a.WorkScheduleType = b.WorkScheduleType
                                                               AND b.DateSpecified >= a.StartDate
                                                               AND b.DateSpecified <= a.EndDate
+                                                              AND b.DateSpecified >= '" + EscapeSql(sdate) + @"'
+                                                              AND b.DateSpecified <= '" + EscapeSql(edate) + @"'
         LEFT OUTER JOIN dbo.PHRPA0001 AS c WITH ( NOLOCK ) ON a.EmployeeID = c.EmployeeID
                                                               AND c.StartDate <= '" + EscapeSql(edate) + @"'
                                                               AND c.EndDate >= '" + EscapeSql(edate) + @"' 
         WHERE a.EmployeeID = '" + EscapeSql(x.ToString()) + @"'
-        AND a.StartDate >= '" + EscapeSql(sdate) + @"'
-        AND a.EndDate <= '" + EscapeSql(edate) + @"'", "");
+        AND a.StartDate <= '" + EscapeSql(edate) + @"'
+        AND a.EndDate >= '" + EscapeSql(sdate) + @"'", "");
                         SoldeVex.PriveBex.Data.Access.DbParameter[] dbParameter = {  
                                                                         };
 
@@ -398,12 +396,14 @@ FROM    dbo.PHRPA0001 AS a WITH ( NOLOCK )
         dbo.fn_formatdatetime(GETDATE(),'yyyymmddhhMMss') AS ChangeDate
 FROM    dbo.PHRPA0025 AS a WITH ( NOLOCK )
         LEFT JOIN dbo.PHRTMWSCAL AS b WITH ( NOLOCK ) ON a.WorkScheduleType = b.WorkScheduleType
+                                                              AND b.DateSpecified >= a.StartDate
+                                                              AND b.DateSpecified <= a.EndDate
         LEFT JOIN dbo.PHRPA0001 AS c WITH ( NOLOCK ) ON a.EmployeeID = c.EmployeeID
                                                               AND c.StartDate <= '" + EscapeSql(edate) + @"'
                                                               AND c.StartDate >= '" + EscapeSql(edate) + @"' 
         WHERE a.EmployeeID = '" + EscapeSql(x.ToString()) + @"'
         AND a.StartDate <= '" + EscapeSql(edate) + @"'
-        AND a.EndDate >= '" + EscapeSql(edate) + @"'
+        AND a.EndDate >= '" + EscapeSql(sdate) + @"'
         AND b.DateSpecified >= '" + EscapeSql(sdate) + @"'
         AND b.DateSpecified <= '" + EscapeSql(edate) + @"'", "");
                         SoldeVex.PriveBex.Data.Access.DbParameter[] dbParameter = {  

@@ -229,6 +229,12 @@ namespace SoldeVex.PriveBex.Business.TM
                     Operator = WhereClauseOperator.GREATER_EQ,
                     TargetValue = _stdatecheck.ToString()
                 });
+                lWC.Add(new WhereClause()
+                {
+                    FieldName = "AbsenceType",
+                    Operator = WhereClauseOperator.EQ,
+                    TargetValue = CTAB_
+                });
                 IEnumerable<Dictionary<String, Object>> blockEmp = database.GetData("PHRPA0018", lWC);
 
                 foreach (var emp in blockEmp)

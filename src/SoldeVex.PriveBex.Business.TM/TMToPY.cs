@@ -224,6 +224,8 @@ namespace SoldeVex.PriveBex.Business.TM
                 DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                 sb_query.Append(_query);
                 _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb_query.ToString(), ref message) as List<Dictionary<string, object>>;
+                if (!string.IsNullOrWhiteSpace(message))
+                    throw new Exception(message);
                 _Data.AddRange(_temData);
                 IEnumerable<V_FigureStructure> result_data = _Data.Select(x => new V_FigureStructure()
                 {
@@ -257,13 +259,13 @@ namespace SoldeVex.PriveBex.Business.TM
                 {
                     figureStruture.column.Add(item);
                 }
+                result.success = true;
             }
             catch (Exception)
             {
                 result.success = false;
             }
             result.data = figureStruture;
-            result.success = true;
             return result;
         }
 
@@ -478,8 +480,9 @@ namespace SoldeVex.PriveBex.Business.TM
                 }
                 #endregion
                 string _EmployeeID = string.Empty;
-                string _query = string.Format(@"SELECT tr800.* FROM dbo.PHRPYTR0800 AS tr800 INNER JOIN dbo.PHRPA0001 AS md1 ON tr800.EmployeeID = md1.EmployeeID AND md1.StartDate <= '{0}' AND md1.EndDate >= '{1}' WHERE tr800.StartDate <= '{2}' AND tr800.EndDate >= '{3}' AND (tr800.CompanyID = '{4}' OR '{5}' = '') AND (tr800.PayrollGroup  = '{6}' OR '{7}' = '') AND (tr800.WorkScheduleType = '{8}' OR '{9}' = '') AND ('{10}' = tr800.Variant OR '{11}' = '' OR '*' = variant) AND (tr800.EmployeeID >= '{12}' AND tr800.EmployeeID <= '{13}') ",
-                              SqlArgs(EndDate, EndDate, StartDate, EndDate, CompanyID, CompanyID, PayrollGroup, PayrollGroup, WorkscheduleType, WorkscheduleType, Variant, Variant, EmployeeIDFromNew, EmployeeIDToNew)
+                string _query = string.Format(@"SELECT tr800.* FROM dbo.PHRPYTR0800 AS tr800 INNER JOIN dbo.PHRPA0001 AS md1 ON tr800.EmployeeID = md1.EmployeeID AND md1.StartDate <= '{0}' AND md1.EndDate >= '{1}' WHERE tr800.StartDate <= '{2}' AND tr800.EndDate >= '{3}' AND tr800.EmployeeStatus = '{14}' AND (tr800.CompanyID = '{4}' OR '{5}' = '') AND (tr800.EmployeeArea = '{15}' OR '{16}' = '') AND (tr800.EmployeeOffice = '{17}' OR '{18}' = '') AND (tr800.EmployeeType  = '{19}' OR '{20}' = '') AND (tr800.EmployeeSubType =  '{21}' OR '{22}' = '') AND (tr800.PayrollGroup  = '{6}' OR '{7}' = '') AND (tr800.PayrollType  = '{23}' OR '{24}' = '') AND (tr800.PayrollArea  = '{25}' OR '{26}' = '') AND (tr800.PayrollClass  = '{27}' OR '{28}' = '') AND (tr800.PayrollGrade  = '{29}' OR '{30}' = '') AND (tr800.WorkScheduleType = '{8}' OR '{9}' = '') AND ('{10}' = tr800.Variant OR '{11}' = '' OR '*' = variant) AND (tr800.EmployeeID >= '{12}' AND tr800.EmployeeID <= '{13}') ",
+                              SqlArgs(EndDate, EndDate, StartDate, EndDate, CompanyID, CompanyID, PayrollGroup, PayrollGroup, WorkscheduleType, WorkscheduleType, Variant, Variant, EmployeeIDFromNew, EmployeeIDToNew, EmployeeStatus, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice,
+                 EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollType, PayrollType, PayrollArea, PayrollArea, PayrollClass, PayrollClass, PayrollGrade, PayrollGrade)
                               );
                 #endregion
                 DbParameter[] dbParamIn = new DbParameter[0];
@@ -573,7 +576,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                              , EmployeeOffice, EmployeeType, EmployeeSubType, EmployeeStatus
                                              , EmployeeIDFrom, EmployeeIDTo, PayrollDate, PayrollGroup, PayrollType
                                              , PayrollArea, PayrollClass, PayrollGrade, WorkscheduleType, Variant, ref totalRecords);
-                    if (resultEmployee != null)
+                    if (resultEmployee != null && resultEmployee.Count() > 0)
                     {
                         #region insert reference
                         string _emailConfig = resultEmployee.FirstOrDefault()["AdditionalField10"].ToString();
@@ -777,7 +780,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                         Year = PayrollDate.Substring(4, 2);
                                         StartDeduction = PayrollDate.Substring(0, 4);
                                         #endregion
-                                        if (resultPHRPA0011HiringDate.Length > 0)
+                                        if (!string.IsNullOrEmpty(resultPHRPA0011HiringDate))
                                         {
                                             string StartDeductionTemp = "";
                                             if (int.Parse(resultPHRPA0011HiringDate) > int.Parse(itemResultEmployee["StartDate"].ToString()))

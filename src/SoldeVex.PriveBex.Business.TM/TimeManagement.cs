@@ -914,9 +914,11 @@ WHERE   1 = 1
                 }
 
                 results = DB.ExecuteToDictionary(_dbParameters, ref _dbOutputParameters, _sql, ref _errorMessage);               
+                if (!string.IsNullOrWhiteSpace(_errorMessage))
+                    throw new Exception(_errorMessage);
             }
             catch (Exception datasearch){
-
+                throw datasearch;
             }
             #endregion        
             return results;

@@ -59,6 +59,21 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         }
 
         [Fact]
+        public void GeneratePersonalWS_OpenEndedAssignment_CopiesOnlyTheDaysOfTheYear()
+        {
+            Db.Insert("PHRPA0025",
+                new { EmployeeID = "00000001", StartDate = "20200101", EndDate = "99991231", WorkScheduleType = "WS01" },
+                new { EmployeeID = "00000002", StartDate = "20260102", EndDate = "99991231", WorkScheduleType = "WS01" });
+            SolreraMessage message = new SolreraMessage();
+
+            List<Dictionary<string, object>> status = pws.GeneratePersonalWS("00000001", "00000002", "2026", Db.Token, "TM01", ref message).ToList();
+
+            Assert.Equal(new[] { "00000001 Success", "00000002 Success" }, status.Select(x => x["EmployeeID"] + " " + x["Status"]).OrderBy(x => x));
+            Assert.Equal("20250301:OLD 20260105:WD 20260106:WD 20260107:OFF", Days("00000001"));
+            Assert.Equal("20260105:WD 20260106:WD 20260107:OFF", Days("00000002"));
+        }
+
+        [Fact]
         public void GeneratePersonalWSPeriod_CopiesTheRangeOfAnOpenEndedAssignment()
         {
             Assign("20200101", "99991231");
@@ -71,6 +86,20 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("20250301:OLD 20260105:WD 20260106:WD 20260301:OLD", Days("00000001"));
             Assert.Equal("20260105:WD 20260106:WD", Days("00000002"));
             Assert.Equal("20260301:OLD", Days("00000003"));
+        }
+
+        [Fact]
+        public void GeneratePersonalWSPeriod_ScheduleChangedWithinThePeriod_TakesEachDayFromItsOwnSchedule()
+        {
+            Db.Insert("PHRTMWSCAL", new[] { "20260105", "20260106", "20260107" }.Select(d => (object)new { Country = "0001", WorkScheduleType = "WS02", Year = "2026", DateSpecified = d, DayType = "NS" }).ToArray());
+            Db.Insert("PHRPA0025",
+                new { EmployeeID = "00000001", StartDate = "20200101", EndDate = "20260105", WorkScheduleType = "WS01" },
+                new { EmployeeID = "00000001", StartDate = "20260106", EndDate = "99991231", WorkScheduleType = "WS02" });
+            SolreraMessage message = new SolreraMessage();
+
+            pws.GeneratePersonalWSPeriod("00000001", "", "20260101", "20260107", Db.Token, "TM01", ref message).ToList();
+
+            Assert.Equal("20250301:OLD 20260105:WD 20260106:NS 20260107:NS 20260301:OLD", Days("00000001"));
         }
 
         [Fact]

@@ -63,9 +63,9 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Db.Insert("PHRPA0019", days.Select(d => (object)new { EmployeeID = employee, StartDate = Day(d), EndDate = Day(d), AttendanceType = "ATT01" }).ToArray());
         }
 
-        private static void Absent(string employee, int from, int to)
+        private static void Absent(string employee, int from, int to, string type = "BL")
         {
-            Db.Insert("PHRPA0018", new { EmployeeID = employee, StartDate = Day(from), EndDate = Day(to) });
+            Db.Insert("PHRPA0018", new { EmployeeID = employee, StartDate = Day(from), EndDate = Day(to), AbsenceType = type });
         }
 
         private static string Body(SmtpMessage mail)
@@ -96,10 +96,11 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         }
 
         [Fact]
-        public void BlockLeaveReminder_MailsEachAbsenceCoveringTheDayAhead()
+        public void BlockLeaveReminder_MailsEachBlockLeaveCoveringTheDayAhead()
         {
             Absent("00000001", 5, 9);
             Absent("00000002", 8, 10);
+            Absent("00000002", 6, 7, "SICK");
 
             new TMReminder().getEmpList_BlockLeaveReminder();
 

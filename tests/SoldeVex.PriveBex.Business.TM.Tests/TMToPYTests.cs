@@ -36,7 +36,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         private readonly TMToPY py = new TMToPY();
 
         /// <summary>
-        /// Active employees 1 and 2 and inactive 3. Variant V1 copies the master data and takes
+        /// Active employees 1 and 2 and inactive 3, employee 2 in payroll grade G2. Variant V1 copies the master data and takes
         /// overtime (a payroll figure of wage type OT) and leave days (an absence quota figure of type CL)
         /// from figure methods; variant V9 has a figure method that throws. Employee 1 holds CL 12/10 for
         /// 2026; employee 2, hired on 15 January 2026, holds no quota.
@@ -48,7 +48,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             {
                 Db.Insert("PHRPA0001", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", FullName = "Name " + employee });
                 Db.Insert("PHRPA0002", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", CompanyID = "C1", EmployeeStatus = employee == "00000003" ? "INACTIVE" : "ACTIVE" });
-                Db.Insert("PHRPA0003", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", PayrollGrade = "G1" });
+                Db.Insert("PHRPA0003", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", PayrollGrade = employee == "00000002" ? "G2" : "G1" });
                 Db.Insert("PHRPA0025", new { EmployeeID = employee, StartDate = "20000101", EndDate = "99991231", WorkScheduleType = "WS01" });
             }
             Db.Insert("PHRPA0015",
@@ -84,6 +84,14 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             return result == "1" ? message : "failed: " + message;
         }
 
+        private SolreraResult Post(string employeeFrom = "")
+        {
+            long total = 0;
+            SolreraResult result = new SolreraResult();
+            py.SaveToPayroll("20260101", "20260131", "", "", "", "", "", "ACTIVE", employeeFrom, "", "20260131", "", "", "", "", "", "", "V1", Db.Token, ref total, ref result);
+            return result;
+        }
+
         private static Dictionary<string, Dictionary<string, object>> Staged()
         {
             return Db.Rows("PHRPYTR0800").ToDictionary(x => x["EmployeeID"].ToString());
@@ -100,6 +108,14 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("Overtime", overtime.MethodName);
             Assert.Equal("OT", overtime.WageType);
             Assert.Equal("*", figures.data.column.Single(x => x.Sequence == 7).Variant);
+        }
+
+        [Fact]
+        public void GetFigureStructure_FigureWithoutSequence_ReportsFailure()
+        {
+            Db.Insert("PHRPYTMTOPY", new { Variant = "V3", Figure = "F1", FieldTarget = "EmployeeID", Status = "1" });
+
+            Assert.False(py.GetFigureStructure("V3").success);
         }
 
         [Fact]
@@ -138,8 +154,8 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Stage();
             string message = string.Empty;
             long total = 0;
-            string View(string start, string limit, string employee) => string.Join(",", py.Get_View_MD_to_Payroll(start, limit, "20260101", "20260131", "", "", "", "", "", "ACTIVE",
-                employee, "", "", "", "", "", "", "", "", "V1", ref message, ref total).Cast<Dictionary<string, object>>().Select(x => x["EmployeeID"]));
+            string View(string start, string limit, string employee, string grade = "") => string.Join(",", py.Get_View_MD_to_Payroll(start, limit, "20260101", "20260131", "", "", "", "", "", "ACTIVE",
+                employee, "", "", "", "", "", "", grade, "", "V1", ref message, ref total).Cast<Dictionary<string, object>>().Select(x => x["EmployeeID"]));
 
             Assert.Equal("00000002", View("0", "10", "00000002"));
             Assert.Equal(1, total);
@@ -147,6 +163,7 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal(2, total);
             Assert.Equal(all.Split(',')[1], View("1", "1", ""));
             Assert.Equal(2, total);
+            Assert.Equal("00000002", View("", "", "", "G2"));
         }
 
         [Fact]
@@ -164,10 +181,8 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
         public void SaveToPayroll_PostsThePayrollFiguresAndStampsThePayrollDate()
         {
             Stage();
-            long total = 0;
-            SolreraResult result = new SolreraResult();
 
-            py.SaveToPayroll("20260101", "20260131", "", "", "", "", "", "ACTIVE", "", "", "20260131", "", "", "", "", "", "", "V1", Db.Token, ref total, ref result);
+            SolreraResult result = Post();
 
             Assert.Null(result.message.text);
             Dictionary<string, object> wage = Db.Rows("PHRPA0005", "[EmployeeID] = '00000001'").Single();
@@ -183,6 +198,30 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Dictionary<string, Dictionary<string, object>> quotas = Db.Rows("PHRPA0017").ToDictionary(x => x["EmployeeID"].ToString());
             Assert.Equal("20260101 CL 14 12", string.Join(" ", new[] { "StartDate", "AbsenceQuotaType", "OriginalQuota", "RemainQuota" }.Select(f => quotas["00000001"][f])));
             Assert.Equal("20260115 20260131 CL 20260115 1 1", string.Join(" ", new[] { "StartDate", "EndDate", "AbsenceQuotaType", "StartDeduction", "OriginalQuota", "RemainQuota" }.Select(f => quotas["00000002"][f])));
+        }
+
+        [Fact]
+        public void SaveToPayroll_NoStagedEmployeeInTheSelection_ReportsNoData()
+        {
+            Stage();
+
+            SolreraResult result = Post("00000009");
+
+            Assert.Equal("0", result.data);
+            Assert.Null(result.message.text);
+        }
+
+        [Fact]
+        public void SaveToPayroll_EmployeeWithoutHiringRecord_GetsNoNewQuotaAndTheRestIsPosted()
+        {
+            Stage();
+            Db.Reset("PHRPA0015");
+
+            SolreraResult result = Post();
+
+            Assert.Null(result.message.text);
+            Assert.Equal(new[] { "00000001 14" }, Db.Rows("PHRPA0017").Select(x => x["EmployeeID"] + " " + x["OriginalQuota"]));
+            Assert.All(Staged().Values, x => Assert.Equal("20260131", x["PayrollDate"]));
         }
 
         [Fact]
