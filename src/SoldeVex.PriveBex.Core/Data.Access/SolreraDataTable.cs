@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SoldeVex.PriveBex.Data.Element;
@@ -7,7 +8,9 @@ namespace SoldeVex.PriveBex.Data.Access
     /// <summary>
     /// Saves rows of one table: NewDataRows are inserted, UpdateDataRows update their non-key columns
     /// where their key columns and the WhereClause match, DeleteDataRows are deleted by key. Only the
-    /// columns that FieldStructure lists are written.
+    /// columns that FieldStructure lists are written. An update whose row and WhereClause do not name the
+    /// whole key, or that names nothing on a table without key, and a delete from a table without key
+    /// throw InvalidOperationException, as they would reach rows that were not named.
     /// </summary>
     public class SolreraDataTable
     {
@@ -58,12 +61,15 @@ namespace SoldeVex.PriveBex.Data.Access
 
             foreach (Dictionary<string, object> row in DeleteDataRows)
             {
+                if (keys.Count == 0) throw new InvalidOperationException("Table " + tableName + " has no key to delete a row by.");
                 List<DbParameter> parameters = new List<DbParameter>();
                 db.Execute("DELETE FROM " + table + DatabaseBase.Where(keys.Select(k => "[" + k + "] = " + DatabaseBase.Parameter(parameters, row[k]))), parameters.ToArray());
             }
 
             foreach (Dictionary<string, object> row in UpdateDataRows)
             {
+                if (keys.Count == 0 ? WhereClause.Count == 0 : keys.Any(k => !row.ContainsKey(k) && !WhereClause.Any(c => c.FieldName == k)))
+                    throw new InvalidOperationException("The row to update in " + tableName + " does not name its key.");
                 List<DbParameter> parameters = new List<DbParameter>();
                 string set = string.Join(", ", Columns(row).Where(f => !keys.Contains(f)).Select(f => "[" + f + "] = " + DatabaseBase.Parameter(parameters, row[f])).ToList());
                 IEnumerable<string> conditions = keys.Where(row.ContainsKey).Select(k => "[" + k + "] = " + DatabaseBase.Parameter(parameters, row[k])).ToList()
