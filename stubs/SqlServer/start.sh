@@ -15,7 +15,12 @@ if ! command -v pg_ctlcluster >/dev/null; then
 fi
 VERSION=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$VERSION main" || pg_createcluster "$VERSION" main
-pg_ctlcluster "$VERSION" main status >/dev/null || pg_ctlcluster "$VERSION" main start
+# A machine stopped with the server up leaves its pid file behind, and another process may hold
+# that pid now; so the server counts as up only when it accepts connections.
+if ! pg_isready -q; then
+    rm -f "/var/lib/postgresql/$VERSION/main/postmaster.pid"
+    pg_ctlcluster "$VERSION" main start
+fi
 
 runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<SQL
 DROP DATABASE IF EXISTS $DATABASE WITH (FORCE);
