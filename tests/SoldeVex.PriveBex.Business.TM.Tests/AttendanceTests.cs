@@ -67,5 +67,26 @@ namespace SoldeVex.PriveBex.Business.TM.Tests
             Assert.Equal("Already clocked out", message.text);
             Assert.Equal("0001", Attendance()["EndTime"]);
         }
+
+        [Fact]
+        public void SavingRowsThatDoNotNameTheirKey_ThrowsAndLeavesTheTableAsItWas()
+        {
+            Db.Reset("PHRPA0018");
+            Db.Insert("PHRPA0019",
+                new { EmployeeID = "00000001", StartDate = "20260105", EndDate = "20260105", AttendanceType = "ATT01", EndTime = "" },
+                new { EmployeeID = "00000001", StartDate = "20260105", EndDate = "20260105", AttendanceType = "ATT02", EndTime = "" });
+            Db.Insert("PHRPA0018", new { EmployeeID = "00000001", AbsenceType = "BL" }, new { EmployeeID = "00000002", AbsenceType = "BL" });
+            IDatabase db = DatabaseFactory.Create();
+            SolreraDataTable update = new SolreraDataTable(db, "PHRPA0019") { FieldStructure = db.GetTableStructure("PHRPA0019").ToList() };
+            update.UpdateDataRows.Add(Db.Row(new { EmployeeID = "00000001", StartDate = "20260105", EndDate = "20260105", EndTime = "1700" }));
+            SolreraDataTable delete = new SolreraDataTable(db, "PHRPA0018") { FieldStructure = db.GetTableStructure("PHRPA0018").ToList() };
+            delete.DeleteDataRows.Add(Db.Row(new { EmployeeID = "00000001", AbsenceType = "BL" }));
+
+            Assert.Throws<InvalidOperationException>(() => update.Save());
+            Assert.Throws<InvalidOperationException>(() => delete.Save());
+
+            Assert.All(Db.Rows("PHRPA0019"), row => Assert.Equal("", row["EndTime"]));
+            Assert.Equal(2, Db.Rows("PHRPA0018").Count);
+        }
     }
 }
