@@ -917,8 +917,8 @@ WHERE   1 = 1
                 if (!string.IsNullOrWhiteSpace(_errorMessage))
                     throw new Exception(_errorMessage);
             }
-            catch (Exception datasearch){
-                throw datasearch;
+            catch (Exception){
+                throw;
             }
             #endregion        
             return results;
