@@ -67,14 +67,14 @@ namespace SoldeVex.PriveBex.Business.TM
                         TargetValue = Year.ToString(),
                     });
 
-                    IEnumerable<Dictionary<string, object>> RiceTypeList = db.GetData("PHRTMWSCAL", wc);
+                    IEnumerable<Dictionary<string, object>> WSCalendarList = db.GetData("PHRTMWSCAL", wc);
 
-                    if (RiceTypeList.Count() > 0)
+                    if (WSCalendarList.Count() > 0)
                     {
 
                         SolreraDataTable newTableData = new SolreraDataTable(db, "PHRTMWSCAL");
                         newTableData.FieldStructure = db.GetTableStructure("PHRTMWSCAL").ToList();
-                        newTableData.DeleteDataRows = RiceTypeList.ToList();
+                        newTableData.DeleteDataRows = WSCalendarList.ToList();
                         newTableData.SaveNonCommit();
                     }
                 }
@@ -100,21 +100,21 @@ namespace SoldeVex.PriveBex.Business.TM
                         TargetValue = WorkscheduleType.ToString(),
                     });
 
-                    IEnumerable<Dictionary<string, object>> RiceTypeList = db.GetData("PHRTMWSCAL", wc).Where(x => x["DateSpecified"].ToString().CompareTo(Begda) >= 0 && x["DateSpecified"].ToString().CompareTo(Endda) <= 0);
+                    IEnumerable<Dictionary<string, object>> WSCalendarList = db.GetData("PHRTMWSCAL", wc).Where(x => x["DateSpecified"].ToString().CompareTo(Begda) >= 0 && x["DateSpecified"].ToString().CompareTo(Endda) <= 0);
 
-                    if (RiceTypeList.Count() > 0)
+                    if (WSCalendarList.Count() > 0)
                     {
 
                         SolreraDataTable newTableData = new SolreraDataTable(db, "PHRTMWSCAL");
                         newTableData.FieldStructure = db.GetTableStructure("PHRTMWSCAL").ToList();
-                        newTableData.DeleteDataRows = RiceTypeList.ToList();
+                        newTableData.DeleteDataRows = WSCalendarList.ToList();
                         newTableData.SaveNonCommit();
                     }
                 }
 
                 nextdate = DateConverter.Instance.DatetimeToDateStrDB8(DateConverter.Instance.DateStrDB8ToDatetime(enddate).AddDays(1));
 
-                var hr_tm_workschedule = startdate;
+                var currentDate = startdate;
 
                 var getday = DateConverter.Instance.DateStrDB8ToDatetime(startdate).DayOfWeek.ToString();
                 int enumdays = 0;
@@ -151,11 +151,11 @@ namespace SoldeVex.PriveBex.Business.TM
                     TargetValue = WorkscheduleType.ToString(),
                 });
 
-                IEnumerable<Dictionary<string, object>> tets = db.GetData("PHRTMWSGEN", wcgen);
+                IEnumerable<Dictionary<string, object>> WSGenList = db.GetData("PHRTMWSGEN", wcgen);
 
-                int count = tets.Count();
+                int count = WSGenList.Count();
 
-                while (hr_tm_workschedule != nextdate)
+                while (currentDate != nextdate)
                 {
                     input.Clear();
 
@@ -171,7 +171,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     {
                         FieldName = "Date",
                         Operator = WhereClauseOperator.Equal,
-                        TargetValue = hr_tm_workschedule.ToString(),
+                        TargetValue = currentDate.ToString(),
                     });
 
                     wcgen.Add(new WhereClause()
@@ -191,7 +191,7 @@ namespace SoldeVex.PriveBex.Business.TM
 
                     var holidayDayType = pubHol.SelectMany(x => hr_tm_holiday_calendar, (y, z) => new { y, z });
 
-                    var phid = holidayDayType.Where(a => (hr_tm_workschedule == Year + a.y["Date"].ToString()) && (a.y["Fixed"].ToString() == "Yes") && (a.z["Country"].ToString() == Country && a.y["PublicHoliday"].ToString() == a.z["PublicHoliday"].ToString())).Select(a => new { DayType = a.z["DayType"].ToString(), PhID = a.z["PublicHoliday"].ToString() }).FirstOrDefault();
+                    var phid = holidayDayType.Where(a => (currentDate == Year + a.y["Date"].ToString()) && (a.y["Fixed"].ToString() == "Yes") && (a.z["Country"].ToString() == Country && a.y["PublicHoliday"].ToString() == a.z["PublicHoliday"].ToString())).Select(a => new { DayType = a.z["DayType"].ToString(), PhID = a.z["PublicHoliday"].ToString() }).FirstOrDefault();
                     
                     if (HolCal != null)
                     {
@@ -258,7 +258,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     input.Add("Country", Country);
                     input.Add("WorkScheduleType", WorkscheduleType);
                     input.Add("Year", Year);
-                    input.Add("DateSpecified", hr_tm_workschedule);
+                    input.Add("DateSpecified", currentDate);
                     input.Add("CreateBy", user.UserName);
                     input.Add("CreateDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
                     input.Add("ChangeBy", user.UserName);
@@ -280,7 +280,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     newSaveData.NewDataRows = SaveData.ToList();
                     newSaveData.SaveNonCommit();
                     item = item + 1;
-                    hr_tm_workschedule = DateConverter.Instance.DatetimeToDateStrDB8(DateConverter.Instance.DateStrDB8ToDatetime(hr_tm_workschedule).AddDays(1));
+                    currentDate = DateConverter.Instance.DatetimeToDateStrDB8(DateConverter.Instance.DateStrDB8ToDatetime(currentDate).AddDays(1));
                 };
 
 
@@ -408,7 +408,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     _TypeSpecHiring = _TypeSpece["Value1"].ToString();
                 }
 
-                string _isProratE = "0";
+                string _isProrate = "0";
 
                 whereClause.Clear();
 
@@ -419,13 +419,13 @@ namespace SoldeVex.PriveBex.Business.TM
                     TargetValue = "GENLEAVEQUOTAPRORATE",
                 });
 
-                var _this = db.GetData("PCMEPGENPARAM", whereClause).FirstOrDefault();
+                var _prorateParam = db.GetData("PCMEPGENPARAM", whereClause).FirstOrDefault();
 
-                if (_this != null)
+                if (_prorateParam != null)
                 {
-                    if (_this.Count() > 0)
+                    if (_prorateParam.Count() > 0)
                     {
-                        _isProratE = _this["Value1"].ToString();
+                        _isProrate = _prorateParam["Value1"].ToString();
                     }
                 }
 
@@ -495,7 +495,7 @@ FROM ( SELECT DISTINCT
                                       ) AS tb
 WHERE 1 = 1 AND YearOfService BETWEEN '{10}' AND '{11}'
                     "
-                    , _timestamp, EscapeSql(StartDate), EscapeSql(EndDate), EscapeSql(QuotaType), StartDeductionSum, EndDeductionSum, EscapeSql(Quota), EscapeSql(Quota), EscapeSql(user.UserName), EscapeSql(_TypeSpecHiring), EscapeSql(YosMin), EscapeSql(YosMax), _timestamp14, ListEmp, EscapeSql(MenuID), EscapeSql(_isProratE));
+                    , _timestamp, EscapeSql(StartDate), EscapeSql(EndDate), EscapeSql(QuotaType), StartDeductionSum, EndDeductionSum, EscapeSql(Quota), EscapeSql(Quota), EscapeSql(user.UserName), EscapeSql(_TypeSpecHiring), EscapeSql(YosMin), EscapeSql(YosMax), _timestamp14, ListEmp, EscapeSql(MenuID), EscapeSql(_isProrate));
 
                     #region ...Check Parameter & Append...
                     if (!string.IsNullOrWhiteSpace(EmpType))
@@ -975,19 +975,19 @@ WHERE   1 = 1
                 }
                 else
                 {
-                    SolreraDataTable xx = new SolreraDataTable(db, "PHRPA0019");
-                    xx.FieldStructure = db.GetTableStructure("PHRPA0019").ToList();
+                    SolreraDataTable attendanceTable = new SolreraDataTable(db, "PHRPA0019");
+                    attendanceTable.FieldStructure = db.GetTableStructure("PHRPA0019").ToList();
 
-                    if (xx.DeleteDataRows != null)
-                        xx.DeleteDataRows.Clear();
-                    if (xx.UpdateDataRows != null)
-                        xx.UpdateDataRows.Clear();
-                    if (xx.NewDataRows != null)
-                        xx.NewDataRows.Clear();
+                    if (attendanceTable.DeleteDataRows != null)
+                        attendanceTable.DeleteDataRows.Clear();
+                    if (attendanceTable.UpdateDataRows != null)
+                        attendanceTable.UpdateDataRows.Clear();
+                    if (attendanceTable.NewDataRows != null)
+                        attendanceTable.NewDataRows.Clear();
 
-                    Dictionary<string, object> xx1 = new Dictionary<string, object>();
+                    Dictionary<string, object> attendance = new Dictionary<string, object>();
 
-                    List<Dictionary<string, object>> xx2 = new List<Dictionary<string, object>>();
+                    List<Dictionary<string, object>> attendanceRows = new List<Dictionary<string, object>>();
 
                     TimeSpan ts = DateTime.Now.TimeOfDay;
 
@@ -1003,21 +1003,21 @@ WHERE   1 = 1
                         minute = "0" + minute;
                     }
 
-                    xx1.Add("StartDate", date);
-                    xx1.Add("EndDate", date);
-                    xx1.Add("EmployeeID", user.EmployeeID);
-                    xx1.Add("StartTime", hour + minute);
-                    xx1.Add("EndTime", "");
-                    xx1.Add("AttendanceType", AttType);
-                    xx1.Add("CreateBy", user.EmployeeID);
-                    xx1.Add("CreateDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
-                    xx1.Add("ChangeBy", user.EmployeeID);
-                    xx1.Add("ChangeDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
+                    attendance.Add("StartDate", date);
+                    attendance.Add("EndDate", date);
+                    attendance.Add("EmployeeID", user.EmployeeID);
+                    attendance.Add("StartTime", hour + minute);
+                    attendance.Add("EndTime", "");
+                    attendance.Add("AttendanceType", AttType);
+                    attendance.Add("CreateBy", user.EmployeeID);
+                    attendance.Add("CreateDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
+                    attendance.Add("ChangeBy", user.EmployeeID);
+                    attendance.Add("ChangeDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
 
-                    xx2.Add(xx1);
+                    attendanceRows.Add(attendance);
 
-                    xx.NewDataRows = xx2.ToList();
-                    xx.Save();
+                    attendanceTable.NewDataRows = attendanceRows.ToList();
+                    attendanceTable.Save();
                                            
                 }
             }
@@ -1076,18 +1076,18 @@ WHERE   1 = 1
                 {
                     if (string.IsNullOrEmpty(d["EndTime"].ToString()))
                     {
-                        SolreraDataTable xx = new SolreraDataTable(db, "PHRPA0019");
-                        xx.FieldStructure = db.GetTableStructure("PHRPA0019").ToList();
+                        SolreraDataTable attendanceTable = new SolreraDataTable(db, "PHRPA0019");
+                        attendanceTable.FieldStructure = db.GetTableStructure("PHRPA0019").ToList();
 
-                        if (xx.DeleteDataRows != null)
-                            xx.DeleteDataRows.Clear();
-                        if (xx.UpdateDataRows != null)
-                            xx.UpdateDataRows.Clear();
-                        if (xx.NewDataRows != null)
-                            xx.NewDataRows.Clear();
+                        if (attendanceTable.DeleteDataRows != null)
+                            attendanceTable.DeleteDataRows.Clear();
+                        if (attendanceTable.UpdateDataRows != null)
+                            attendanceTable.UpdateDataRows.Clear();
+                        if (attendanceTable.NewDataRows != null)
+                            attendanceTable.NewDataRows.Clear();
 
-                        Dictionary<string, object> xx1 = new Dictionary<string, object>();
-                        List<Dictionary<string, object>> xx2 = new List<Dictionary<string, object>>();
+                        Dictionary<string, object> attendance = new Dictionary<string, object>();
+                        List<Dictionary<string, object>> attendanceRows = new List<Dictionary<string, object>>();
 
                         TimeSpan ts = DateTime.Now.TimeOfDay;
 
@@ -1103,13 +1103,13 @@ WHERE   1 = 1
                             minute = "0" + minute;
                         }
 
-                        xx1.Add("StartDate", date);
-                        xx1.Add("EndDate", date);
-                        xx1.Add("EmployeeID", user.EmployeeID);
-                        xx1.Add("EndTime", hour + minute);
-                        xx1.Add("ChangeDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
+                        attendance.Add("StartDate", date);
+                        attendance.Add("EndDate", date);
+                        attendance.Add("EmployeeID", user.EmployeeID);
+                        attendance.Add("EndTime", hour + minute);
+                        attendance.Add("ChangeDate", DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now));
 
-                        xx2.Add(xx1);
+                        attendanceRows.Add(attendance);
 
                         List<WhereClause> wcu = new List<WhereClause>();
 
@@ -1120,9 +1120,9 @@ WHERE   1 = 1
                             TargetValue = AttType
                         });
 
-                        xx.WhereClause = wcu;
-                        xx.UpdateDataRows = xx2.ToList();
-                        xx.Save();
+                        attendanceTable.WhereClause = wcu;
+                        attendanceTable.UpdateDataRows = attendanceRows.ToList();
+                        attendanceTable.Save();
                     }
                     else
                     {
