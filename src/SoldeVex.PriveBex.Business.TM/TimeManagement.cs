@@ -205,16 +205,7 @@ namespace SoldeVex.PriveBex.Business.TM
                     }
                     else 
                     {
-                        string temp = "";
-
-                        if (item < 10)
-                        {
-                            temp = ("" + item).ToString();
-                        }
-                        else
-                        {
-                            temp = ("" + item).ToString();
-                        }
+                        string sequenceDay = item.ToString();
 
                         wcgen.Clear();
 
@@ -243,15 +234,14 @@ namespace SoldeVex.PriveBex.Business.TM
                         {
                             FieldName = "SequenceDay",
                             Operator = WhereClauseOperator.Equal,
-                            TargetValue = temp.ToString(),
+                            TargetValue = sequenceDay,
                         });
 
                         var result = db.GetData("PHRTMWSGEN", wcgen).Select(a => a["DayType"].ToString()).FirstOrDefault();
 
                         if (result != null)
                         {
-                            string DayType = result;
-                            input.Add("DayType", DayType.ToString());
+                            input.Add("DayType", result);
                         }
                     }
 
@@ -850,13 +840,7 @@ WHERE   1 = 1
 
             var _Section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             var DB = new DbAccess(_Section.DatabaseType, _Section.Server, _Section.Database, _Section.User, _Section.Password);
-            var databaseType = _Section.DatabaseType.ToString();
             decimal CountItem = 0;
-            var _nolock = " WITH (nolock)";
-
-            if (databaseType != "SQLServer") { 
-                _nolock = "";
-            }
 
             #region try
             try
