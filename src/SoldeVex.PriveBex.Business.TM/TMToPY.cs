@@ -725,7 +725,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                             Operator = WhereClauseOperator.Equal,
                                             TargetValue = itemResultEmployee["EmployeeID"].ToString()
                                         });
-                                        string resultPHRPA0011HiringDate = _db.GetData("PHRPA0015", _whereClauseEmployee).Select(a => a["HiringDate"].ToString()).FirstOrDefault();
+                                        string resultPHRPA0015HiringDate = _db.GetData("PHRPA0015", _whereClauseEmployee).Select(a => a["HiringDate"].ToString()).FirstOrDefault();
                                         #endregion
                                         #region table from PHRPA0017
                                         List<Dictionary<string, object>> resultHistory = new List<Dictionary<string, object>>();
@@ -780,12 +780,12 @@ namespace SoldeVex.PriveBex.Business.TM
                                         Year = PayrollDate.Substring(4, 2);
                                         StartDeduction = PayrollDate.Substring(0, 4);
                                         #endregion
-                                        if (!string.IsNullOrEmpty(resultPHRPA0011HiringDate))
+                                        if (!string.IsNullOrEmpty(resultPHRPA0015HiringDate))
                                         {
                                             string StartDeductionTemp = "";
-                                            if (int.Parse(resultPHRPA0011HiringDate) > int.Parse(itemResultEmployee["StartDate"].ToString()))
+                                            if (int.Parse(resultPHRPA0015HiringDate) > int.Parse(itemResultEmployee["StartDate"].ToString()))
                                             {
-                                                StartDeductionTemp = resultPHRPA0011HiringDate.ToString();
+                                                StartDeductionTemp = resultPHRPA0015HiringDate.ToString();
                                             }
                                             else
                                             {
