@@ -49,8 +49,6 @@ namespace SoldeVex.PriveBex.Business.TM
                             if (instance != null && classType != null)
                             {
                                 MethodInfo methodInfo = classType.GetMethod(method_name);
-                                //Invoke the method with specified name and count of parameter
-                                MethodInfo methodInfoCaseInsensitive = classType.GetMethods().Where(x => x.GetParameters().Length == parameter_num && x.Name == method_name).FirstOrDefault();
 
                                 if (methodInfo != null)
                                 {
@@ -119,7 +117,6 @@ namespace SoldeVex.PriveBex.Business.TM
 
             try
             {
-                StringBuilder sb_query = new StringBuilder();
                 DataConfigSection _config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
                 string EmployeeIDFromNew = "00000000";
                 string EmployeeIDToNew = "99999999";
@@ -135,7 +132,6 @@ namespace SoldeVex.PriveBex.Business.TM
                         EmployeeIDToNew = EmployeeIDFrom;
                     }
                 }
-                string _EmployeeID = string.Empty;
                 string _query = string.Format(@"SELECT DISTINCT md1.EmployeeID ,md1.FullName ,md2.StartDate ,md2.EndDate ,md2.MovementType ,md2.MovementReason ,md2.CompanyID ,md2.CostCenter ,md2.EmployeeArea ,md2.EmployeeOffice ,md2.EmployeeStatus ,md2.EmployeeType ,md2.EmployeeSubType ,md2.PayrollGroup ,md2.Organization ,md2.Position ,md2.Job ,md3.PayrollType ,md3.PayrollArea ,md3.PayrollClass ,md3.PayrollGrade ,md25.WorkScheduleType AS WorkScheduleType ,'{0}', '{1}'" +
 " FROM dbo.PHRPA0001 AS md1 LEFT JOIN dbo.PHRPA0002 AS md2  ON md2.EmployeeID = md1.EmployeeID  AND md2.StartDate <=  '{2}' AND md2.EndDate >= '{3}' LEFT JOIN dbo.PHRPA0003 AS md3 ON md3.EmployeeID = md1.EmployeeID  AND md3.StartDate <= '{4}' AND md3.EndDate >= '{5}' LEFT JOIN dbo.PHRPA0025 AS md25 ON md25.EmployeeID = md1.EmployeeID  AND ('{6}' BETWEEN md25.StartDate AND md25.EndDate) WHERE md2.StartDate <= '{7}' AND md2.EndDate >= '{8}' AND md2.EmployeeStatus = '{9}' AND (md2.CompanyID = '{10}' OR '{11}' = '') AND (md2.EmployeeArea = '{12}' OR '{13}' = '') AND (md2.EmployeeOffice = '{14}' OR '{15}' = '') AND (md2.EmployeeType  = '{16}' OR '{17}' = '') AND (md2.EmployeeSubType =  '{18}' OR '{19}' = '') AND (md2.PayrollGroup  = '{20}' OR '{21}' = '') AND (md3.PayrollType  = '{22}' OR '{23}' = '') AND (md3.PayrollArea  = '{24}' OR '{25}' = '') AND (md3.PayrollClass  = '{26}' OR '{27}' = '') AND (md3.PayrollGrade  = '{28}' OR '{29}' = '') AND (md25.WorkScheduleType = '{30}' OR '{31}' = '') AND (md2.EmployeeID >= '{32}' AND md2.EmployeeID <= '{33}') ORDER BY md1.EmployeeID ASC, EndDate DESC ", SqlArgs(StartDate, EndDate, EndDate, EndDate, EndDate, EndDate, EndDate, EndDate, EndDate, EmployeeStatus, CompanyID, CompanyID, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice, EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollGroup, PayrollGroup, PayrollType, PayrollType,
              PayrollArea, PayrollArea, PayrollClass, PayrollClass, PayrollGrade, PayrollGrade, WorkscheduleType, WorkscheduleType, EmployeeIDFromNew, EmployeeIDToNew)
@@ -145,7 +141,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 DbParameter[] dbParamOut = new DbParameter[0];
                 DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                 sb.Append(_query);
-                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message) as List<Dictionary<string, object>>;
+                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message);
                 _Data.AddRange(_temData);
                 return _Data;
             }
@@ -164,10 +160,9 @@ namespace SoldeVex.PriveBex.Business.TM
             StringBuilder sb = new StringBuilder();
             IDatabase _db = DatabaseFactory.Create();
             DataConfigSection _config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            StringBuilder sb_query = new StringBuilder();
             try
             {
-                #region Clock From
+                #region Employee From
                 string EmployeeIDFromNew = "00000000";
                 string EmployeeIDToNew = "99999999";
                 if (EmployeeIDFrom != "")
@@ -183,7 +178,6 @@ namespace SoldeVex.PriveBex.Business.TM
                     }
                 }
                 #endregion
-                string _EmployeeID = string.Empty;
                 string _query = string.Format(@"SELECT tr800.* ,md1.FullName FROM dbo.PHRPYTR0800 AS tr800 INNER JOIN dbo.PHRPA0001 AS md1 ON tr800.EmployeeID = md1.EmployeeID AND md1.StartDate <= '{1}' AND md1.EndDate >= '{1}' WHERE tr800.StartDate <= '{1}' AND tr800.EndDate >= '{0}' AND tr800.EmployeeStatus = '{2}' AND (tr800.CompanyID = '{3}' OR '{4}' = '') AND (tr800.EmployeeArea = '{5}' OR '{6}' = '') AND (tr800.EmployeeOffice = '{7}' OR '{8}' = '') AND (tr800.EmployeeType  = '{9}' OR '{10}' = '') AND (tr800.EmployeeSubType =  '{11}' OR '{12}' = '') AND (tr800.PayrollGroup  = '{13}' OR '{14}' = '') AND (tr800.PayrollType  = '{15}' OR '{16}' = '') AND (tr800.PayrollArea  = '{17}' OR '{18}' = '') AND (tr800.PayrollClass  = '{19}' OR '{20}' = '') AND (tr800.PayrollGrade  = '{21}' OR '{22}' = '') AND (tr800.WorkScheduleType = '{23}' OR '{24}' = '') AND ('{25}' = tr800.Variant OR '{26}' = '' OR '*' = variant) AND (tr800.EmployeeID >= '{27}' AND tr800.EmployeeID <= '{28}') ",
                               SqlArgs(StartDate, EndDate, EmployeeStatus, CompanyID, CompanyID, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice, EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollGroup, PayrollGroup, PayrollType, PayrollType,
                  PayrollArea, PayrollArea, PayrollClass, PayrollClass, PayrollGrade, PayrollGrade, WorkscheduleType, WorkscheduleType, Variant, Variant, EmployeeIDFromNew, EmployeeIDToNew)
@@ -223,7 +217,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 DbParameter[] dbParamOut = new DbParameter[0];
                 DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                 sb_query.Append(_query);
-                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb_query.ToString(), ref message) as List<Dictionary<string, object>>;
+                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb_query.ToString(), ref message);
                 if (!string.IsNullOrWhiteSpace(message))
                     throw new Exception(message);
                 _Data.AddRange(_temData);
@@ -308,7 +302,6 @@ namespace SoldeVex.PriveBex.Business.TM
                     List<TableKey> _tableKeyPayrollHeader = _db.GetTableKey(_TableNamePayrollHeader).ToList();
                     List<TableIndentity> _tableIndentityPayrollHeader = _db.GetTableIndentity(_TableNamePayrollHeader).ToList();
                     #endregion
-                    DateTime tesSource = DateTime.Now;
                     foreach (Dictionary<string, object> itemResultEmployee in resultEmployee)
                     {
                         counter++;
@@ -427,10 +420,8 @@ namespace SoldeVex.PriveBex.Business.TM
                         #endregion
                         List<Dictionary<string, object>> _dataActionPayrollHeader = new List<Dictionary<string, object>>();
                         _dataActionPayrollHeader.Add(_dataPayrollHeader);
-                        SolreraMessage _messageUpdatePayroll = new SolreraMessage();
                         SaveToMDToPayroll(_dataActionPayrollHeader);
                     }
-                    double tesUpdate1 = DateTime.Now.Subtract(tesSource).TotalSeconds;
                 }
                 #endregion
                 if (string.IsNullOrWhiteSpace(message))
@@ -460,10 +451,8 @@ namespace SoldeVex.PriveBex.Business.TM
 
             try
             {
-                StringBuilder sb_query = new StringBuilder();
                 DataConfigSection _config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-                #region new code
-                #region Clock From
+                #region Employee From
                 string EmployeeIDFromNew = "00000000";
                 string EmployeeIDToNew = "99999999";
                 if (EmployeeIDFrom != "")
@@ -479,17 +468,15 @@ namespace SoldeVex.PriveBex.Business.TM
                     }
                 }
                 #endregion
-                string _EmployeeID = string.Empty;
                 string _query = string.Format(@"SELECT tr800.* FROM dbo.PHRPYTR0800 AS tr800 INNER JOIN dbo.PHRPA0001 AS md1 ON tr800.EmployeeID = md1.EmployeeID AND md1.StartDate <= '{0}' AND md1.EndDate >= '{1}' WHERE tr800.StartDate <= '{2}' AND tr800.EndDate >= '{3}' AND tr800.EmployeeStatus = '{14}' AND (tr800.CompanyID = '{4}' OR '{5}' = '') AND (tr800.EmployeeArea = '{15}' OR '{16}' = '') AND (tr800.EmployeeOffice = '{17}' OR '{18}' = '') AND (tr800.EmployeeType  = '{19}' OR '{20}' = '') AND (tr800.EmployeeSubType =  '{21}' OR '{22}' = '') AND (tr800.PayrollGroup  = '{6}' OR '{7}' = '') AND (tr800.PayrollType  = '{23}' OR '{24}' = '') AND (tr800.PayrollArea  = '{25}' OR '{26}' = '') AND (tr800.PayrollClass  = '{27}' OR '{28}' = '') AND (tr800.PayrollGrade  = '{29}' OR '{30}' = '') AND (tr800.WorkScheduleType = '{8}' OR '{9}' = '') AND ('{10}' = tr800.Variant OR '{11}' = '' OR '*' = variant) AND (tr800.EmployeeID >= '{12}' AND tr800.EmployeeID <= '{13}') ",
                               SqlArgs(EndDate, EndDate, StartDate, EndDate, CompanyID, CompanyID, PayrollGroup, PayrollGroup, WorkscheduleType, WorkscheduleType, Variant, Variant, EmployeeIDFromNew, EmployeeIDToNew, EmployeeStatus, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice,
                  EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollType, PayrollType, PayrollArea, PayrollArea, PayrollClass, PayrollClass, PayrollGrade, PayrollGrade)
                               );
-                #endregion
                 DbParameter[] dbParamIn = new DbParameter[0];
                 DbParameter[] dbParamOut = new DbParameter[0];
                 DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                 sb.Append(_query);
-                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message) as List<Dictionary<string, object>>;
+                _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message);
                 _Data.AddRange(_temData);
                 return _Data;
             }
@@ -569,7 +556,6 @@ namespace SoldeVex.PriveBex.Business.TM
                     string _TableNamePayrollHeader = "PHRPA0005";
                     bool isTransact = true;
                     bool isCloseConnection = false;
-                    DateTime tesSource = DateTime.Now;
                     #endregion
                     _figure = GetFigureStructure(Variant);
                     List<Dictionary<string, object>> resultEmployee = LoadEmployee(StartDate, EndDate, CompanyID, EmployeeArea
@@ -629,7 +615,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                                 Operator = WhereClauseOperator.Equal,
                                                 TargetValue = _WageType.ToString()
                                             });
-                                            IEnumerable<Dictionary<string, object>> resultWageTypeTemp = _db.GetData("PHRPYCU0300", _whereClauseWageType) as IEnumerable<Dictionary<string, object>>;
+                                            IEnumerable<Dictionary<string, object>> resultWageTypeTemp = _db.GetData("PHRPYCU0300", _whereClauseWageType);
                                             resultWageType.AddRange(resultWageTypeTemp);
                                             Dictionary<string, object> _dataPayroll = new Dictionary<string, object>();
                                             _dataPayroll.Add("StartDate", PayrollDate.ToString());
@@ -663,7 +649,7 @@ namespace SoldeVex.PriveBex.Business.TM
                                                 Operator = WhereClauseOperator.Equal,
                                                 TargetValue = _WageType.ToString()
                                             });
-                                            IEnumerable<Dictionary<string, object>> resultWageTypeTemp = _db.GetData("PHRPYCU0300", _whereClauseWageType) as IEnumerable<Dictionary<string, object>>;
+                                            IEnumerable<Dictionary<string, object>> resultWageTypeTemp = _db.GetData("PHRPYCU0300", _whereClauseWageType);
                                             resultWageType.AddRange(resultWageTypeTemp);
                                             Dictionary<string, object> _dataPayroll = new Dictionary<string, object>();
                                             _dataPayroll.Add("StartDate", PayrollDate.ToString());
@@ -817,9 +803,8 @@ namespace SoldeVex.PriveBex.Business.TM
                                 }
                             }
                             #endregion
-                            double tesUpdate1 = DateTime.Now.Subtract(tesSource).TotalSeconds;
                         }
-                        if (_messagePayroll.type.ToString() == "None") UpdateMDToPayroll(StartDate, EndDate, CompanyID, EmployeeArea
+                        if (_messagePayroll.type == MessageType.None) UpdateMDToPayroll(StartDate, EndDate, CompanyID, EmployeeArea
                                                 , EmployeeOffice, EmployeeType, EmployeeSubType, EmployeeStatus
                                                 , EmployeeIDFrom, EmployeeIDTo, PayrollDate, PayrollGroup, PayrollType
                                                 , PayrollArea, PayrollClass, PayrollGrade, WorkscheduleType, ref message);
@@ -884,7 +869,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 }
                 catch (Exception)
                 {
-                    ((DbInstance)(_db as DatabaseBase).Database).RollBackTransaction();
+                    (_db as DatabaseBase).Database.RollBackTransaction();
                 }
             }
             #endregion
@@ -906,7 +891,6 @@ namespace SoldeVex.PriveBex.Business.TM
 
              try
              {
-                 StringBuilder sb_query = new StringBuilder();
                  DataConfigSection _config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
                  string EmployeeIDFromNew = "00000000";
                  string EmployeeIDToNew = "99999999";
@@ -922,7 +906,6 @@ namespace SoldeVex.PriveBex.Business.TM
                          EmployeeIDToNew = EmployeeIDFrom;
                      }
                  }
-                 string _EmployeeID = string.Empty;
                  string _query = string.Format(@"UPDATE  dbo.PHRPYTR0800 SET PayrollDate = '{0}' WHERE StartDate <= '{1}' AND EndDate >= '{2}' AND EmployeeStatus = '{3}' AND (CompanyID = '{4}' OR '{5}' = '') AND (EmployeeArea = '{6}' OR '{7}' = '') AND (EmployeeOffice = '{8}' OR '{9}' = '') AND (EmployeeType  = '{10}' OR '{11}' = '') AND (EmployeeSubType =  '{12}' OR '{13}' = '') AND (PayrollGroup  = '{14}' OR '{15}' = '') AND (PayrollType  = '{16}' OR '{17}' = '') AND (PayrollArea  = '{18}' OR '{19}' = '') AND (PayrollClass  = '{20}' OR '{21}' = '') AND (PayrollGrade  = '{22}' OR '{23}' = '') AND (WorkScheduleType = '{24}' OR '{25}' = '') AND (EmployeeID >= '{26}' AND EmployeeID <= '{27}') "
                      , SqlArgs(PayrollDate, StartDate, EndDate, EmployeeStatus, CompanyID, CompanyID, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice
                      , EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollGroup, PayrollGroup, PayrollType, PayrollType
@@ -933,14 +916,14 @@ namespace SoldeVex.PriveBex.Business.TM
                  DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                  sb.Append(_query);
                  _dbAccess.ExecuteNonQuery(dbParamIn, ref dbParamOut, true, sb.ToString(), ref message);
-                 _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message) as List<Dictionary<string, object>>;
+                 _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref message);
 
                  _Data.AddRange(_temData);
              }
              catch (Exception e)
              {
                  message = e.Message;
-                 ((DbInstance)(_db as DatabaseBase).Database).RollBackTransaction();
+                 (_db as DatabaseBase).Database.RollBackTransaction();
              }
          }
          #endregion
@@ -960,7 +943,6 @@ namespace SoldeVex.PriveBex.Business.TM
 
              try
              {
-                 StringBuilder sb_query = new StringBuilder();
                  DataConfigSection _config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
                  string EmployeeIDFromNew = "00000000";
                  string EmployeeIDToNew = "99999999";
@@ -976,7 +958,6 @@ namespace SoldeVex.PriveBex.Business.TM
                          EmployeeIDToNew = EmployeeIDFrom;
                      }
                  }
-                 string _EmployeeID = string.Empty;
                  string _query = string.Format(@"DELETE FROM dbo.PHRPYTR0800 WHERE StartDate <= '{0}' AND EndDate >= '{1}' AND EmployeeStatus = '{2}' AND (CompanyID = '{3}' OR '{4}' = '') AND (EmployeeArea = '{5}' OR '{6}' = '') AND (EmployeeOffice = '{7}' OR '{8}' = '') AND (EmployeeType  = '{9}' OR '{10}' = '') AND (EmployeeSubType =  '{11}' OR '{12}' = '') AND (PayrollGroup  = '{13}' OR '{14}' = '') AND (PayrollType  = '{15}' OR '{16}' = '') AND (PayrollArea  = '{17}' OR '{18}' = '') AND (PayrollClass  = '{19}' OR '{20}' = '') AND (PayrollGrade  = '{21}' OR '{22}' = '') AND (WorkScheduleType = '{23}' OR '{24}' = '') AND ('{25}' = Variant OR '{26}' = '' OR '*' = variant) AND (EmployeeID >= '{27}' AND EmployeeID <= '{28}') "
                      , SqlArgs(StartDate, EndDate, EmployeeStatus, CompanyID, CompanyID, EmployeeArea, EmployeeArea, EmployeeOffice, EmployeeOffice
                      , EmployeeType, EmployeeType, EmployeeSubType, EmployeeSubType, PayrollGroup, PayrollGroup, PayrollType, PayrollType
@@ -987,14 +968,14 @@ namespace SoldeVex.PriveBex.Business.TM
                  DbAccess _dbAccess = new DbAccess(_config.DatabaseType, _config.Server, _config.Database, _config.User, _config.Password);
                  sb.Append(_query);
                  _dbAccess.ExecuteNonQuery(dbParamIn, ref dbParamOut,true, sb.ToString(), ref deleteMessage);
-                 _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref deleteMessage) as List<Dictionary<string, object>>;
+                 _temData = _dbAccess.ExecuteToDictionary(dbParamIn, ref dbParamOut, sb.ToString(), ref deleteMessage);
 
                  _Data.AddRange(_temData);
              }
              catch (Exception e)
              {
                  deleteMessage = e.Message;
-                 ((DbInstance)(_db as DatabaseBase).Database).RollBackTransaction();
+                 (_db as DatabaseBase).Database.RollBackTransaction();
              }
          }
 
