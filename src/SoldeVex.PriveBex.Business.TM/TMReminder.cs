@@ -110,8 +110,8 @@ namespace SoldeVex.PriveBex.Business.TM
                             Operator = WhereClauseOperator.EQ,
                             TargetValue = item["EmployeeID"].ToString()
                         });
-                        IEnumerable<Dictionary<String, Object>> attatbdEmp = database.GetData("PHRPA0019", lWC);
-                        var _att_emp = attatbdEmp.Select(a => a["StartDate"].ToString()).ToList();
+                        IEnumerable<Dictionary<String, Object>> attEmp = database.GetData("PHRPA0019", lWC);
+                        var _att_emp = attEmp.Select(a => a["StartDate"].ToString()).ToList();
 
                         lWC = new List<WhereClause>();
                         lWC.Add(new WhereClause()
@@ -213,8 +213,8 @@ namespace SoldeVex.PriveBex.Business.TM
                     Operator = WhereClauseOperator.EQ,
                     TargetValue = "PROD_TM_ABSENCE_CODE_REMINDER_PARAM"
                 });
-                IEnumerable<Dictionary<String, Object>> CTAB = database.GetData("PCMEPGENPARAM", lWC);
-                string CTAB_ = CTAB.FirstOrDefault()["Value1"].ToString();
+                IEnumerable<Dictionary<String, Object>> absenceCodeParam = database.GetData("PCMEPGENPARAM", lWC);
+                string absenceCode = absenceCodeParam.FirstOrDefault()["Value1"].ToString();
 
                 lWC = new List<WhereClause>();
                 lWC.Add(new WhereClause()
@@ -233,7 +233,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 {
                     FieldName = "AbsenceType",
                     Operator = WhereClauseOperator.EQ,
-                    TargetValue = CTAB_
+                    TargetValue = absenceCode
                 });
                 IEnumerable<Dictionary<String, Object>> blockEmp = database.GetData("PHRPA0018", lWC);
 
@@ -337,13 +337,13 @@ namespace SoldeVex.PriveBex.Business.TM
                     IEnumerable<Dictionary<String, Object>> EmailResult_Manager = database.GetData("PHRPA0012", lWC);
                     var EML_Manager = EmailResult_Manager.Select(a => a["CommunicationDescription"].ToString()).ToList();
 
-                    var disText = 0;
+                    var mailCount = 0;
                     foreach (var mn in EML_Manager)
                     {
                         empname = mn;
-                        if (disText > 0) listData += ",";
+                        if (mailCount > 0) listData += ",";
                         listData += empname;
-                        disText++;
+                        mailCount++;
                     }
 
                     string emp_date = "";
