@@ -15,14 +15,10 @@ namespace SoldeVex.PriveBex.Business.TM
 {
     public class TMReminder
     {
-        private String _landscape;
-        private String _usrid;
         private DateTime _now;
         private String _now8;
         public TMReminder()
         {
-            _landscape = "100";
-            _usrid = "system";
             _now = DateTime.Today;
             _now8 = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now); 
         }
@@ -78,7 +74,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 {
                     foreach (var item in d2)
                     {
-                        String pQLogin = String.Empty;
+                        String error = String.Empty;
                         String selCmd = string.Format("SELECT DISTINCT a.* FROM dbo.PHRTMWSCAL AS a INNER JOIN dbo.PHRTMDAYTYP AS b ON a.DayType = b.DayType AND b.Flag = 'WORK' WHERE a.Country = '0001' AND a.WorkScheduleType = '" + item["WorkScheduleType"].ToString().Replace("'", "''") + "' AND a.DateSpecified BETWEEN '" + _stdatecheck.ToString() + "' AND '" + _now8.ToString() + "' ");
                         DbParameter[] selParam = new DbParameter[0];
                         DbParameter[] outParam = new DbParameter[0];
@@ -89,7 +85,7 @@ namespace SoldeVex.PriveBex.Business.TM
 
                         bufferCommand.Append(selCmd);
 
-                        _result = (List<Dictionary<String, Object>>)dbAccess.ExecuteToDictionary(selParam, ref outParam, bufferCommand.ToString(), ref pQLogin);
+                        _result = dbAccess.ExecuteToDictionary(selParam, ref outParam, bufferCommand.ToString(), ref error);
 
                         lWC = new List<WhereClause>();
                         lWC.Add(new WhereClause()
@@ -157,7 +153,6 @@ namespace SoldeVex.PriveBex.Business.TM
 
                         _emp_att_date = _emp_att_date
                              .Where(a => !_emp_abs_date.Contains(a))
-                             .Select(a => a)
                              .ToList();
 
                         if (_emp_att_date.Count <= 0)
@@ -257,7 +252,6 @@ namespace SoldeVex.PriveBex.Business.TM
 
                 string strbody = string.Empty;
                 string strsubj = string.Empty;
-                string empname = string.Empty;
                 string listData = string.Empty;
                 List<WhereClause> lWC = new List<WhereClause>();
                 lWC.Add(new WhereClause()
@@ -319,14 +313,12 @@ namespace SoldeVex.PriveBex.Business.TM
                     IEnumerable<Dictionary<String, Object>> DirectSpv1_used = database.GetData("PCMWFCUSTPARAM", lWC);
                     string DirectSpv1 = DirectSpv1_used.FirstOrDefault()["Value"].ToString();
 
-                    string empidd = empid;
-
                     lWC = new List<WhereClause>();
                     lWC.Add(new WhereClause()
                     {
                         FieldName = "EmployeeID",
                         Operator = WhereClauseOperator.EQ,
-                        TargetValue = empidd.ToString()
+                        TargetValue = empid.ToString()
                     });
                     lWC.Add(new WhereClause()
                     {
@@ -340,17 +332,15 @@ namespace SoldeVex.PriveBex.Business.TM
                     var mailCount = 0;
                     foreach (var mn in EML_Manager)
                     {
-                        empname = mn;
                         if (mailCount > 0) listData += ",";
-                        listData += empname;
+                        listData += mn;
                         mailCount++;
                     }
 
                     string emp_date = "";
                     foreach (var av in _date)
                     {
-                        empname = av;
-                        string sav = DateConverter.Instance.DateStrDB8ToViewMode(empname);
+                        string sav = DateConverter.Instance.DateStrDB8ToViewMode(av);
                         emp_date = emp_date + "<p>" + sav + "<p>";
                     }
 
