@@ -91,7 +91,7 @@ namespace SoldeVex.PriveBex.Business.TM
                 UserData user;
                 ao = new AuthObject();
                 user = UserData.GetByToken(Token);
-                cekdata = (List<Dictionary<string, object>>)ao.ListEmpIDAuth(menuid, Token);
+                cekdata = ao.ListEmpIDAuth(menuid, Token);
                 string lstEmpID = cekdata.FirstOrDefault()["EmployeeID"].ToString().Replace(" ", "");
                 string[] arrLstEmpID = lstEmpID.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -156,7 +156,7 @@ FROM    dbo.PHRPA0001 AS a WITH ( NOLOCK )
 
                     sqlHaventPerson.Append(strSQLHaventPerson);
 
-                    results = (List<Dictionary<string, object>>)daAdmin.ExecuteToDictionary(
+                    results = daAdmin.ExecuteToDictionary(
                                 dbParameterAdmin,
                                 ref dbParameterOutAdmin,
                                 sqlHaventPerson.ToString(),
@@ -221,7 +221,7 @@ FROM    dbo.PHRPA0025 AS a WITH ( NOLOCK )
 
                         builder.Append(strSQL);
 
-                        cekdata = (List<Dictionary<string, object>>)da.ExecuteToDictionary(
+                        cekdata = da.ExecuteToDictionary(
                                     dbParameter,
                                     ref dbParameterOut,
                                     builder.ToString(),
@@ -293,7 +293,7 @@ FROM    dbo.PHRPA0025 AS a WITH ( NOLOCK )
                 UserData user;
                 ao = new AuthObject();
                 user = UserData.GetByToken(Token);
-                cekdata = (List<Dictionary<string, object>>)ao.ListEmpIDAuth(menuid, Token);
+                cekdata = ao.ListEmpIDAuth(menuid, Token);
                 string lstEmpID = cekdata.FirstOrDefault()["EmployeeID"].ToString().Replace(" ", "");
                 string[] arrLstEmpID = lstEmpID.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -358,7 +358,7 @@ FROM    dbo.PHRPA0001 AS a WITH ( NOLOCK )
 
                     sqlHaventPerson.Append(strSQLHaventPerson);
 
-                    results = (List<Dictionary<string, object>>)daAdmin.ExecuteToDictionary(
+                    results = daAdmin.ExecuteToDictionary(
                                 dbParameterAdmin,
                                 ref dbParameterOutAdmin,
                                 sqlHaventPerson.ToString(),
@@ -421,7 +421,7 @@ FROM    dbo.PHRPA0025 AS a WITH ( NOLOCK )
 
                         builder.Append(strSQL);
 
-                        cekdata = (List<Dictionary<string, object>>)da.ExecuteToDictionary(
+                        cekdata = da.ExecuteToDictionary(
                                     dbParameter,
                                     ref dbParameterOut,
                                     builder.ToString(),
