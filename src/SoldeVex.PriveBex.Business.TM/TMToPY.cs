@@ -76,7 +76,6 @@ namespace SoldeVex.PriveBex.Business.TM
         public string GetValuesDynamic(string dll_name, string class_name, string method_name, int parameter_num, Dictionary<string, object> parameters, ref string message)
         {
             string result = string.Empty;
-            Dictionary<string, string> _newData = new Dictionary<string, string>();
 
             object[] parameterValues = new object[] { parameters };
             try

@@ -6,7 +6,6 @@ using SoldeVex.PriveBex.Data.Core;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -358,7 +357,6 @@ namespace SoldeVex.PriveBex.Business.TM
             IEnumerable<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             try
             {
-                CultureInfo _enUS = new CultureInfo("en-US");
                 
                 string _errorMsg        = string.Empty;
                 string _TypeSpecHiring  = string.Empty;
@@ -378,8 +376,6 @@ namespace SoldeVex.PriveBex.Business.TM
                 }
                 #endregion
 
-                StringBuilder sql = new StringBuilder();
-                string _sql = string.Empty;
                 StringBuilder sql2 = new StringBuilder();
                 
                 List<WhereClause> whereClause = new List<WhereClause>();
@@ -830,7 +826,6 @@ WHERE   1 = 1
         public IEnumerable<Dictionary<string, object>> getData_SQL(string _tablename, Dictionary<string, object> _param)
         {
             IEnumerable<Dictionary<string, object>> results = new List<Dictionary<string, object>>();            
-            List<WhereClause> whereClause = new List<WhereClause>();
 
             DbParameter[] _dbParameters = new DbParameter[0];
             DbParameter[] _dbOutputParameters = new DbParameter[0];
@@ -913,7 +908,6 @@ WHERE   1 = 1
             UserData user = UserData.GetByToken(Token);
 
             string date = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
-            string timestamp = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
             lock (obj)
             {
@@ -1012,7 +1006,6 @@ WHERE   1 = 1
             UserData user = UserData.GetByToken(Token);
 
             string date = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
-            string timestamp = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
             lock (obj)
             {
