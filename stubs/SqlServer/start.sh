@@ -15,10 +15,10 @@ if ! command -v pg_ctlcluster >/dev/null; then
 fi
 VERSION=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$VERSION main" || pg_createcluster "$VERSION" main
-# A machine stopped with the server up leaves its pid file behind, and another process may hold
-# that pid now; so the server counts as up only when it accepts connections.
+# A machine stopped with the server up leaves its pid and socket lock files behind, and another
+# process may hold that pid now; so the server counts as up only when it accepts connections.
 if ! pg_isready -q; then
-    rm -f "/var/lib/postgresql/$VERSION/main/postmaster.pid"
+    rm -f "/var/lib/postgresql/$VERSION/main/postmaster.pid" /var/run/postgresql/.s.PGSQL.*.lock
     pg_ctlcluster "$VERSION" main start
 fi
 
